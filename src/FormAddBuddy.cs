@@ -48,7 +48,7 @@ namespace Hydrurga
 
 		private void ButtonCancel_Click(object sender, System.EventArgs e)
 		{
-			Dispose();
+			Close();
 		}
 
 	}
