@@ -1,0 +1,59 @@
+using System;
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+namespace Hydrurga.Tests {
+    /// <summary>
+    /// Runs against the Postfix and Dovecot that .ci/mail-server.sh starts on this machine.
+    /// </summary>
+    public class MailTests {
+        public static readonly EmailAccount Alice = new EmailAccount() { Address = "alice@example.test", Password = "alicepass" };
+        public static readonly EmailAccount Bob = new EmailAccount() { Address = "bob@example.test", Password = "bobpass" };
+
+        /// <summary>
+        /// Waits for the delivery of a mail that was not in the mailbox when Known was listed.
+        /// </summary>
+        public static ReceivedMailMessage ReceiveNew(Pop3 Pop3, MailMessageIdAndLength[] Known) {
+            for (int i = 0; i < 100; i++) {
+                int[] ids = Pop3.GetIdAndLengths().Select(l => l.Id).Except(Known.Select(l => l.Id)).ToArray();
+                if (ids.Length > 0) {
+                    return Pop3.Receive(ids).Single();
+                }
+                Thread.Sleep(100);
+            }
+            throw new TimeoutException();
+        }
+
+        [Fact]
+        public void SentTextArrivesFromTheSenderAsItWasTyped() {
+            Smtp smtp = new Smtp(Alice, "127.0.0.1:25");
+            Pop3 pop3 = new Pop3(Bob, "127.0.0.1:110");
+            int sent = 0, failed = 0;
+            smtp.Sent += () => sent++;
+            smtp.SendFailed += () => failed++;
+            MailMessageIdAndLength[] known = pop3.GetIdAndLengths();
+            string text = "Hello Bob,\r\nünïcödé 日本語 ✓ " + new string('x', 100);
+
+            smtp.SendText(new Buddy() { EmailAddress = Bob.Address }, text);
+
+            Assert.Equal(1, sent);
+            Assert.Equal(0, failed);
+            ReceivedMailMessage received = ReceiveNew(pop3, known);
+            Assert.Equal(Alice.Address, received.EmailAddress);
+            Assert.Equal(text, received.Text);
+        }
+
+        [Fact]
+        public void AWrongPasswordFailsTheSend() {
+            Smtp smtp = new Smtp(new EmailAccount() { Address = Alice.Address, Password = "wrong" }, "127.0.0.1:25");
+            int sent = 0, failed = 0;
+            smtp.Sent += () => sent++;
+            smtp.SendFailed += () => failed++;
+
+            Assert.Throws<InvalidOperationException>(() => smtp.SendText(new Buddy() { EmailAddress = Bob.Address }, "hi"));
+            Assert.Equal(0, sent);
+            Assert.Equal(1, failed);
+        }
+    }
+}
