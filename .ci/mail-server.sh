@@ -1,7 +1,9 @@
 #!/usr/bin/env bash
 # Installs Debian's Postfix and Dovecot and starts them on 127.0.0.1 only: SMTP on port 25 and
 # POP3 on port 110 for the mail domain example.test, with the users alice (password alicepass)
-# and bob (password bobpass), who log in with the local part only. Run as root; safe to run twice.
+# and bob (password bobpass), who log in with the local part only. Both take logins only after
+# STARTTLS (POP3: STLS), with a certificate for localhost that this machine's trust store, Mono's
+# included, is made to trust. Run as root; safe to run twice.
 # With --empty it only empties the mailboxes.
 set -euo pipefail
 DOMAIN=example.test
@@ -9,6 +11,8 @@ BASE=/var/mail/vhosts
 VUID=5000
 PASSWD=/etc/dovecot/hydrurga.passwd
 CONF=/etc/dovecot/hydrurga.conf
+CERT=/usr/local/share/ca-certificates/hydrurga-mail.crt
+KEY=/etc/ssl/private/hydrurga-mail.key
 
 if [ "${1:-}" = "--empty" ]; then
     find "$BASE/$DOMAIN" -type f -delete
@@ -18,6 +22,13 @@ fi
 if ! command -v postconf >/dev/null || ! command -v dovecot >/dev/null || [ ! -e /usr/lib/dovecot/pop3 ]; then
     apt-get update -qq
     DEBIAN_FRONTEND=noninteractive apt-get install -y -qq --no-install-recommends postfix dovecot-core dovecot-pop3d >/dev/null
+fi
+
+if [ ! -s "$KEY" ] || [ ! -s "$CERT" ]; then
+    openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=localhost" \
+        -addext "subjectAltName = DNS:localhost, IP:127.0.0.1" -keyout "$KEY" -out "$CERT" 2>/dev/null
+    chmod 600 "$KEY"
+    update-ca-certificates >/dev/null 2>&1
 fi
 
 # One password list, read by Dovecot for POP3 and for Postfix's SMTP AUTH.
@@ -36,8 +47,9 @@ chmod 640 "$PASSWD"
 cat > "$CONF" <<CONF
 protocols = pop3
 listen = 127.0.0.1
-ssl = no
-disable_plaintext_auth = no
+ssl = required
+ssl_cert = <$CERT
+ssl_key = <$KEY
 auth_mechanisms = plain login
 auth_failure_delay = 0
 log_path = /var/log/dovecot.log
@@ -79,8 +91,10 @@ postconf -e \
     "smtpd_sasl_auth_enable = yes" \
     "smtpd_sasl_type = dovecot" \
     "smtpd_sasl_path = private/auth" \
-    "smtpd_tls_security_level = none" \
-    "smtpd_tls_auth_only = no" \
+    "smtpd_tls_security_level = may" \
+    "smtpd_tls_cert_file = $CERT" \
+    "smtpd_tls_key_file = $KEY" \
+    "smtpd_tls_auth_only = yes" \
     "smtpd_forbid_bare_newline = no" \
     "maillog_file = /var/log/postfix.log"
 # Debian's master.cf chroots the services, and "postfix start" does not prepare the chroot.

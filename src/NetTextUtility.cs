@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Net.Security;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -106,7 +108,7 @@ namespace Hydrurga
 		/// </summary>
 		/// <param name="s"></param>
 		/// <param name="Text"></param>
-		public static void WriteAsciiText(this NetworkStream s, string Text)
+		public static void WriteAsciiText(this Stream s, string Text)
 		{
 			byte[] bytes = Encoding.ASCII.GetBytes(Text);
 			s.Write(bytes, 0, bytes.Length);
@@ -117,31 +119,67 @@ namespace Hydrurga
 		/// </summary>
 		/// <param name="s"></param>
 		/// <param name="Text"></param>
-		public static void WriteAsciiLine(this NetworkStream s, string Text)
+		public static void WriteAsciiLine(this Stream s, string Text)
 		{
 			byte[] bytes = Encoding.ASCII.GetBytes(Text + "\r\n");
 			s.Write(bytes, 0, bytes.Length);
 		}
 
 		/// <summary>
+		/// ストリームを TLS に切り替え、サーバーの証明書とホスト名を確かめる。
+		/// </summary>
+		/// <param name="s"></param>
+		/// <param name="HostName"></param>
+		/// <returns></returns>
+		public static Stream StartTls(this Stream s, string HostName)
+		{
+			SslStream ssl = new SslStream(s);
+			ssl.AuthenticateAsClient(HostName);
+			return ssl;
+		}
+
+		/// <summary>
+		/// 受信済みで読めるデータがあるか。TLS のストリームでは分からないため false を返す。
+		/// </summary>
+		/// <param name="s"></param>
+		/// <returns></returns>
+		public static bool DataAvailable(this Stream s)
+		{
+			NetworkStream n = s as NetworkStream;
+			return n != null && n.DataAvailable;
+		}
+
+		/// <summary>
+		/// 応答の終わり。行末で終わり、最後の行が SMTP の続きの行（『250-』など）でない。
+		/// </summary>
+		private static Regex rReplyEnd = new Regex(@"(^|\n)(?!\d{3}-)[^\n]*\n$");
+
+		/// <summary>
 		/// ネットワークストリームから文字列を受ける。
+		/// 応答が何回かに分かれて届いても、最後の行を受け取るまで読む。
 		/// 何も受けていない状態で呼び出すと、
 		/// データを受け取るまで永遠に待機するため注意すること。
 		/// </summary>
 		/// <param name="s"></param>
 		/// <returns></returns>
-		public static string ReadAsciiText(this NetworkStream s)
+		public static string ReadAsciiText(this Stream s)
 		{
 			List<byte> bytes = new List<byte>();
 			int c = s.ReadByte();
+			if (c < 0) {
+				throw new EndOfStreamException();
+			}
 			bytes.Add(Convert.ToByte(c));
-			if (s.DataAvailable) {
+			if (s.DataAvailable()) {
 				Thread.Sleep(5);
 			} else {
 				Thread.Sleep(20);
 			}
-			while (s.DataAvailable) {
+			while (s.DataAvailable() || !rReplyEnd.IsMatch(Encoding.ASCII.GetString(bytes.ToArray()))) {
 				c = s.ReadByte();
+				if (c < 0) {
+					throw new EndOfStreamException();
+				}
 				bytes.Add(Convert.ToByte(c));
 			}
 			
@@ -156,11 +194,14 @@ namespace Hydrurga
 		/// </summary>
 		/// <param name="s"></param>
 		/// <returns></returns>
-		public static string ReadAsciiLine(this NetworkStream s)
+		public static string ReadAsciiLine(this Stream s)
 		{
 			List<byte> bytes = new List<byte>();
 			while (true) {
 				int c = s.ReadByte();
+				if (c < 0) {
+					throw new EndOfStreamException();
+				}
 				if (c == 13) {
 					continue;
 				}

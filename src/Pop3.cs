@@ -97,11 +97,20 @@ namespace Hydrurga
 				c.ReceiveTimeout = 1000 * 10;
 				c.SendTimeout = 1000 * 10;
 				
-				NetworkStream s = c.GetStream();
+				Stream s = c.GetStream();
 
 				// 初回の応答
 				string text = null;
 				text = NetTextUtility.ReadAsciiText(s);
+
+				// パスワードを平文で送らないよう、TLS に切り替える
+				s.WriteAsciiLine("STLS");
+				text = NetTextUtility.ReadAsciiText(s);
+
+				if (!text.StartsWith("+OK")) {
+					throw new InvalidOperationException();
+				}
+				s = s.StartTls(ServerAddress.HostName);
 
 				s.WriteAsciiLine(string.Format("USER {0}", EmailAddressParser.GetUserName(Self.Address)));
 				text = NetTextUtility.ReadAsciiText(s);
@@ -129,7 +138,7 @@ namespace Hydrurga
 				}
 				text = String.Join("\r\n", lists.ToArray());
 				Thread.Sleep(20);
-				while (s.DataAvailable) {
+				while (s.DataAvailable()) {
 					s.ReadByte();
 				}
 				
@@ -155,11 +164,20 @@ namespace Hydrurga
 				c.ReceiveTimeout = 1000 * 10;
 				c.SendTimeout = 1000 * 10;
 				
-				NetworkStream s = c.GetStream();
+				Stream s = c.GetStream();
 
 				// 初回の応答
 				string text = null;
 				text = NetTextUtility.ReadAsciiText(s);
+
+				// パスワードを平文で送らないよう、TLS に切り替える
+				s.WriteAsciiLine("STLS");
+				text = NetTextUtility.ReadAsciiText(s);
+
+				if (!text.StartsWith("+OK")) {
+					throw new InvalidOperationException();
+				}
+				s = s.StartTls(ServerAddress.HostName);
 
 				s.WriteAsciiLine(string.Format("USER {0}", EmailAddressParser.GetUserName(Self.Address)));
 				text = NetTextUtility.ReadAsciiText(s);
@@ -188,7 +206,7 @@ namespace Hydrurga
 					}
 					a.Add(String.Join("\r\n", lists.ToArray()));
 					Thread.Sleep(20);
-					while (s.DataAvailable) {
+					while (s.DataAvailable()) {
 						s.ReadByte();
 					}
 				}

@@ -62,9 +62,19 @@ namespace Hydrurga
             {
                 TcpClient.ReceiveTimeout = 10000;
                 TcpClient.SendTimeout = 10000;
-                NetworkStream NetworkStream = TcpClient.GetStream();
+                Stream NetworkStream = TcpClient.GetStream();
                 string ResponseText = null;
                 ResponseText = NetTextUtility.ReadAsciiText(NetworkStream);
+                NetTextUtility.WriteAsciiLine(NetworkStream, string.Format("EHLO {0}", Self.Address));
+                ResponseText = NetTextUtility.ReadAsciiText(NetworkStream);
+                // The password goes out only after STARTTLS, and EHLO is sent again over TLS.
+                NetTextUtility.WriteAsciiLine(NetworkStream, "STARTTLS");
+                ResponseText = NetTextUtility.ReadAsciiText(NetworkStream);
+                if (GetResponseNumber(ResponseText) != 220)
+                {
+                    throw new InvalidOperationException();
+                }
+                NetworkStream = NetTextUtility.StartTls(NetworkStream, ServerAddress.HostName);
                 NetTextUtility.WriteAsciiLine(NetworkStream, string.Format("EHLO {0}", Self.Address));
                 ResponseText = NetTextUtility.ReadAsciiText(NetworkStream);
                 NetTextUtility.WriteAsciiLine(NetworkStream, "AUTH LOGIN");

@@ -21,13 +21,13 @@ namespace Hydrurga.Tests {
         [Fact]
         public void LeavingTheAddressFillsTheServersFromConfigElseFromTheDomain() {
             Model model = Ui.NewModel(null, null, null);
-            model.Config.SmtpDict.Add("example.test", "127.0.0.1:25");
-            model.Config.Pop3Dict.Add("example.test", "127.0.0.1:110");
+            model.Config.SmtpDict.Add("example.test", "localhost:25");
+            model.Config.Pop3Dict.Add("example.test", "localhost:110");
             using (FormAddAccount dialog = Open(model)) {
                 Type(dialog, "TextBoxEmailAddress", "alice@example.test");
                 Type(dialog, "TextBoxPassword", "");
-                Assert.Equal("127.0.0.1:25", Ui.Find<TextBox>(dialog, "TextBoxSmtpAddress").Text);
-                Assert.Equal("127.0.0.1:110", Ui.Find<TextBox>(dialog, "TextBoxPop3Address").Text);
+                Assert.Equal("localhost:25", Ui.Find<TextBox>(dialog, "TextBoxSmtpAddress").Text);
+                Assert.Equal("localhost:110", Ui.Find<TextBox>(dialog, "TextBoxPop3Address").Text);
 
                 Type(dialog, "TextBoxEmailAddress", "carol@other.test");
                 Type(dialog, "TextBoxPassword", "");
@@ -47,13 +47,13 @@ namespace Hydrurga.Tests {
                 Assert.False(dialog.IsDisposed);
 
                 Type(dialog, "TextBoxEmailAddress", "alice@example.test");
-                Type(dialog, "TextBoxSmtpAddress", "127.0.0.1:25");
-                Type(dialog, "TextBoxPop3Address", "127.0.0.1:110");
+                Type(dialog, "TextBoxSmtpAddress", "localhost:25");
+                Type(dialog, "TextBoxPop3Address", "localhost:110");
                 Ui.Find<Button>(dialog, "ButtonAdd").PerformClick();
                 Assert.Equal("alice@example.test", model.Self.Address);
                 Assert.Equal("alicepass", model.Self.Password);
-                Assert.Equal("127.0.0.1:25", model.GetSmtpServerAddress("example.test"));
-                Assert.Equal("127.0.0.1:110", model.GetPop3ServerAddress("example.test"));
+                Assert.Equal("localhost:25", model.GetSmtpServerAddress("example.test"));
+                Assert.Equal("localhost:110", model.GetPop3ServerAddress("example.test"));
                 Assert.True(dialog.IsDisposed);
             }
         }

@@ -18,7 +18,7 @@ namespace Hydrurga.Tests {
 
         [Fact]
         public void AddBuddyListsANewAddressAndRefusesItAgainInAnyCase() {
-            Model model = Ui.NewModel("alice@example.test", "alicepass", "127.0.0.1:110");
+            Model model = Ui.NewModel("alice@example.test", "alicepass", "localhost:110");
             using (FormMain fm = Open(model))
             using (Timer driver = new Timer() { Interval = 100 }) {
                 driver.Tick += (s, e) => {
@@ -44,7 +44,7 @@ namespace Hydrurga.Tests {
 
         [Fact]
         public void DoubleClickOpensOneChatWindowPerBuddy() {
-            Model model = Ui.NewModel("alice@example.test", "alicepass", "127.0.0.1:110", "carol@example.test", "bob@example.test");
+            Model model = Ui.NewModel("alice@example.test", "alicepass", "localhost:110", "carol@example.test", "bob@example.test");
             using (FormMain fm = Open(model)) {
                 ListView list = Ui.Find<ListView>(fm, "BuddyListView");
                 MethodInfo doubleClick = typeof(ListView).GetMethod("OnMouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance);
@@ -63,13 +63,13 @@ namespace Hydrurga.Tests {
 
         [Fact]
         public void AMailFromABuddyOpensItsChatOnce() {
-            Model model = Ui.NewModel(MailTests.Bob.Address, MailTests.Bob.Password, "127.0.0.1:110", MailTests.Alice.Address);
-            Pop3 pop3 = new Pop3(MailTests.Bob, "127.0.0.1:110");
+            Model model = Ui.NewModel(MailTests.Bob.Address, MailTests.Bob.Password, "localhost:110", MailTests.Alice.Address);
+            Pop3 pop3 = new Pop3(MailTests.Bob, "localhost:110");
             MailMessageIdAndLength[] known = pop3.GetIdAndLengths();
             foreach (MailMessageIdAndLength l in known) {
                 model.MailMessageCache.Add(l.Id, new ReceivedMailMessage() { Id = l.Id });
             }
-            new Smtp(MailTests.Alice, "127.0.0.1:25").SendText(new Buddy() { EmailAddress = MailTests.Bob.Address }, "Are you there, Bob?");
+            new Smtp(MailTests.Alice, "localhost:25").SendText(new Buddy() { EmailAddress = MailTests.Bob.Address }, "Are you there, Bob?");
             int id = MailTests.ReceiveNew(pop3, known).Id;
 
             using (FormMain fm = Open(model)) {
@@ -89,7 +89,7 @@ namespace Hydrurga.Tests {
 
         [Fact]
         public void AWrongPop3PasswordShowsOffline() {
-            Model model = Ui.NewModel(MailTests.Bob.Address, "wrong", "127.0.0.1:110");
+            Model model = Ui.NewModel(MailTests.Bob.Address, "wrong", "localhost:110");
             using (FormMain fm = Open(model)) {
                 Assert.True(Ui.RunUntil(() => Ui.Find<Label>(fm, "LabelTimerInterval").Text == "6000", 10));
                 Assert.Equal("Offline", Ui.Find<Label>(fm, "LabelStatus").Text);

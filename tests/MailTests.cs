@@ -27,8 +27,8 @@ namespace Hydrurga.Tests {
 
         [Fact]
         public void SentTextArrivesFromTheSenderAsItWasTyped() {
-            Smtp smtp = new Smtp(Alice, "127.0.0.1:25");
-            Pop3 pop3 = new Pop3(Bob, "127.0.0.1:110");
+            Smtp smtp = new Smtp(Alice, "localhost:25");
+            Pop3 pop3 = new Pop3(Bob, "localhost:110");
             int sent = 0, failed = 0;
             smtp.Sent += () => sent++;
             smtp.SendFailed += () => failed++;
@@ -46,7 +46,7 @@ namespace Hydrurga.Tests {
 
         [Fact]
         public void AWrongPasswordFailsTheSend() {
-            Smtp smtp = new Smtp(new EmailAccount() { Address = Alice.Address, Password = "wrong" }, "127.0.0.1:25");
+            Smtp smtp = new Smtp(new EmailAccount() { Address = Alice.Address, Password = "wrong" }, "localhost:25");
             int sent = 0, failed = 0;
             smtp.Sent += () => sent++;
             smtp.SendFailed += () => failed++;

@@ -37,7 +37,7 @@ namespace Hydrurga.Tests {
                 new Data() { Buddies = buddies, MailMessageCache = new Dictionary<int, ReceivedMailMessage>() });
             if (Address != null) {
                 model.AddAccount(new EmailAccount() { Address = Address, Password = Password });
-                model.Config.SmtpDict.Add("example.test", "127.0.0.1:25");
+                model.Config.SmtpDict.Add("example.test", "localhost:25");
                 model.Config.Pop3Dict.Add("example.test", Pop3Address);
             }
             return model;

@@ -36,10 +36,10 @@ namespace Hydrurga.Tests {
             Assert.Equal(" <p&ss> ", profile.EmailAccounts.Single().Password);
 
             Config config = RoundTrip(new Config() {
-                SmtpDict = new Dictionary<string, string>() { { "example.test", "127.0.0.1:25" }, { "other.test", "smtp.other.test:25" } },
+                SmtpDict = new Dictionary<string, string>() { { "example.test", "localhost:25" }, { "other.test", "smtp.other.test:25" } },
                 Pop3Dict = new Dictionary<string, string>()
             });
-            Assert.Equal(new Dictionary<string, string>() { { "example.test", "127.0.0.1:25" }, { "other.test", "smtp.other.test:25" } }, config.SmtpDict);
+            Assert.Equal(new Dictionary<string, string>() { { "example.test", "localhost:25" }, { "other.test", "smtp.other.test:25" } }, config.SmtpDict);
             Assert.Empty(config.Pop3Dict);
 
             List<Buddy> buddies = RoundTrip(new List<Buddy>() {
