@@ -196,13 +196,15 @@ namespace Hydrurga
 				foreach (int i in Ids) {
 					s.WriteAsciiLine(string.Format("RETR {0}", i));
 
+					// 拒否された識別子には一行の -ERR だけが返り、終端の行は来ない
 					List<string> lists = new List<string>();
 					while (true) {
 						string l = NetTextUtility.ReadAsciiLine(s);
-						if (l == ".") {
+						if (l == "." || (lists.Count == 0 && l.StartsWith("-ERR"))) {
 							break;
 						}
-						lists.Add(l);
+						// 先頭のドットはサーバーが重ねたものなので一つ外す
+						lists.Add(l.StartsWith(".") ? l.Substring(1) : l);
 					}
 					a.Add(String.Join("\r\n", lists.ToArray()));
 					Thread.Sleep(20);

@@ -45,6 +45,20 @@ namespace Hydrurga.Tests {
         }
 
         [Fact]
+        public void AnIdTheServerRejectsLeavesTheRestOfTheBatch() {
+            Pop3 pop3 = new Pop3(Bob, "localhost:110");
+            MailMessageIdAndLength[] known = pop3.GetIdAndLengths();
+            new Smtp(Alice, "localhost:25").SendText(new Buddy() { EmailAddress = Bob.Address }, "Still here");
+            int id = ReceiveNew(pop3, known).Id;
+
+            ReceivedMailMessage[] received = pop3.Receive(new[] { 999999, id });
+
+            Assert.Equal(new[] { 999999, id }, received.Select(m => m.Id));
+            Assert.Null(received[0].Text);
+            Assert.Equal("Still here", received[1].Text);
+        }
+
+        [Fact]
         public void AWrongPasswordFailsTheSend() {
             Smtp smtp = new Smtp(new EmailAccount() { Address = Alice.Address, Password = "wrong" }, "localhost:25");
             int sent = 0, failed = 0;
