@@ -271,14 +271,29 @@ namespace Hydrurga
 						};
 					}
 					
-					// 『MIME-Version: 1.0』の行まで読み飛ばす
+					// ヘッダーを初めから読み直し、『MIME-Version: 1.0』の行を探しながら
+					// 順番を問わず Content-* の行（続きの行も含む）を集める
+					ms.Position = 0;
+					sr.DiscardBufferedData();
+					bool mimeVersion = false;
+					bool inContent = false;
+					List<string> contentHeaders = new List<string>();
 					while (!sr.EndOfStream) {
 						string l = sr.ReadLine();
-						if (l.StartsWith("MIME-Version: 1.0", StringComparison.OrdinalIgnoreCase)) {
+						if (l == "") {
 							break;
 						}
+						if (l.StartsWith("MIME-Version: 1.0", StringComparison.OrdinalIgnoreCase)) {
+							mimeVersion = true;
+						}
+						if (!char.IsWhiteSpace(l[0])) {
+							inContent = l.StartsWith("Content-", StringComparison.OrdinalIgnoreCase);
+						}
+						if (inContent) {
+							contentHeaders.Add(l);
+						}
 					}
-					if (sr.EndOfStream) {
+					if (!mimeVersion || sr.EndOfStream) {
 						return new ReceivedMailMessage() {
 							Id = Id,
 							EmailAddress = sourceAddress,
@@ -287,7 +302,7 @@ namespace Hydrurga
 					}
 					
 					// Mime として解析する
-					string content = sr.ReadToEnd();
+					string content = String.Join("\r\n", contentHeaders.ToArray()) + "\r\n\r\n" + sr.ReadToEnd();
 					MimeContent m = Mime.ParseMime(content);
 
 					// プレーンテキストの部分を得る
@@ -379,7 +394,13 @@ namespace Hydrurga
 				}
 				
 				string c = ct.Parameters["charset"];
-				Encoding e = Encoding.GetEncoding(c);
+				Encoding e = null;
+				try {
+					e = Encoding.GetEncoding(c);
+				} catch (ArgumentException) {
+					// 未対応の文字コード
+					return null;
+				}
 				
 				// Content-Transfer-Encoding
 				if (!Content.Metas.ContainsKey("Content-Transfer-Encoding")) {

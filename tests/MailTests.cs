@@ -1,5 +1,7 @@
 using System;
+using System.Diagnostics;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using Xunit;
 
@@ -42,6 +44,27 @@ namespace Hydrurga.Tests {
             ReceivedMailMessage received = ReceiveNew(pop3, known);
             Assert.Equal(Alice.Address, received.EmailAddress);
             Assert.Equal(text, received.Text);
+        }
+
+        [Fact]
+        public void AMailFromAnotherClientIsReadWhateverTheOrderOfItsHeaders() {
+            Pop3 pop3 = new Pop3(Bob, "localhost:110");
+            string body = Convert.ToBase64String(Encoding.UTF8.GetBytes("Written elsewhere"));
+            foreach (string headers in new[] {
+                "MIME-Version: 1.0\nFrom: Alice <alice@example.test>\nContent-Type: text/plain; charset=UTF-8\n",
+                "From: Alice <alice@example.test>\nContent-Type: text/plain;\n charset=UTF-8\nMIME-Version: 1.0\n" }) {
+                MailMessageIdAndLength[] known = pop3.GetIdAndLengths();
+                using (Process sendmail = Process.Start(new ProcessStartInfo("/usr/sbin/sendmail", Bob.Address) {
+                    UseShellExecute = false, RedirectStandardInput = true })) {
+                    sendmail.StandardInput.Write(headers + "To: " + Bob.Address + "\nContent-Transfer-Encoding: base64\n\n" + body + "\n");
+                    sendmail.StandardInput.Close();
+                    sendmail.WaitForExit();
+                }
+
+                ReceivedMailMessage received = ReceiveNew(pop3, known);
+                Assert.Equal(Alice.Address, received.EmailAddress);
+                Assert.Equal("Written elsewhere", received.Text);
+            }
         }
 
         [Fact]
