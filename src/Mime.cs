@@ -16,15 +16,15 @@ namespace Hydrurga {
             @";\s*$",
             RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture);
         /// <summary>
-        /// A quoted value is matched lazily up to the first closing quote; an unquoted value runs
-        /// to the next semicolon or whitespace. Whatever follows is kept in params for
-        /// rAttributeParam.
+        /// A quoted value runs to the closing quote, taking a doubled quote inside it as part of the
+        /// value; an unquoted value runs to the next semicolon or whitespace. Whatever follows is
+        /// kept in params for rAttributeParam.
         /// </summary>
         private static Regex rAttribute = new Regex(
-            @"^(?<name>Content-((?!:)\S)+):\s*(""(?<escaped_value>.*?)""|(?<value>((?!;)\S)+))\s*(?<params>.*)$",
+            @"^(?<name>Content-((?!:)\S)+):\s*(""(?<escaped_value>([^""]|"""")*)""|(?<value>((?!;)\S)+))\s*(?<params>.*)$",
             RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture);
         private static Regex rAttributeParam = new Regex(
-            @";\s*(?<name>((?!=)\S)+)=\s*(""(?<escaped_value>.*?)""|(?<value>((?!;)\S)+))\s*",
+            @";\s*(?<name>((?!=)\S)+)=\s*(""(?<escaped_value>([^""]|"""")*)""|(?<value>((?!;)\S)+))\s*",
             RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture);
         public static MimeContent ParseMime(string Text) {
             // CRLF is replaced first so that a CRLF pair becomes one line break, not two.
