@@ -43,19 +43,20 @@ namespace Hydrurga
 				Match match = rEmailAddress.Match(emailAddress);
 				if (!match.Success) return;
 
-				// Handler results are ignored. Any exception here or below is swallowed and leaves
-				// the dialog open with its input.
-				AddAccount?.Invoke(this, emailAddress, password);
+				// A handler that returns false, or any exception here or below, leaves the dialog
+				// open with its input; the exception is shown.
+				if (AddAccount?.Invoke(this, emailAddress, password) == false) return;
 
 				string serverName = EmailAddressParser.GetServerName(emailAddress);
 
-				AddServer?.Invoke(this, serverName, TextBoxSmtpAddress.Text, TextBoxPop3Address.Text);
+				if (AddServer?.Invoke(this, serverName, TextBoxSmtpAddress.Text, TextBoxPop3Address.Text) == false) return;
 
-				// This is reached only after both events have run.
+				// This is reached only after both events have run and succeeded.
 				Dispose();
 			}
-			catch
+			catch (Exception ex)
 			{
+				MessageBox.Show(ex.Message, "Hydrurga");
 			}
 		}
 

@@ -37,12 +37,13 @@ namespace Hydrurga
 				Match match = rEmailAddress.Match(emailAddress);
 				if (!match.Success) return;
 
-				// The dialog stays open after adding. The handler's result is ignored and
-				// exceptions are swallowed.
+				// The dialog stays open after adding. The handler's result is ignored; an exception
+				// is shown.
 				AddBuddy?.Invoke(this, emailAddress);
 			}
-			catch
+			catch (Exception ex)
 			{
+				MessageBox.Show(ex.Message, "Hydrurga");
 			}
 		}
 

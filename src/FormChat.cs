@@ -22,14 +22,15 @@ namespace Hydrurga
 			try
 			{
 				Smtp.SendText(Buddy, TextBoxInput.Text);
-				// The echo happens only after SendText returns. If it throws, nothing is shown and
+				// The echo happens only after SendText returns. If it throws, the error is shown and
 				// the input is kept.
 				AppendColorText($"{Model.Self.Address} {DateTime.Now.ToString("HH:mm:ss")}\r\n", Color.Green);
 				AppendColorText($"{TextBoxInput.Text}\r\n\r\n", Color.Black);
 				TextBoxInput.Text = "";
 			}
-			catch
+			catch (Exception ex)
 			{
+				MessageBox.Show(ex.Message, "Hydrurga");
 			}
 		}
 
