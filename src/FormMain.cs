@@ -227,12 +227,12 @@ namespace Hydrurga
 		{
 			// 状態を得る
 			State s = state as State;
-			if (s.r == null) {
+			if (s.Result == null) {
 				return;
 			}
 		
 			// 結果バッファ
-			Result r = s.r;
+			Result r = s.Result;
 			ReceivedMailMessage[] rm = null;
 
 			try {
@@ -386,7 +386,7 @@ namespace Hydrurga
 							new State() {
 								Model = this.Model,
 								Pop3 = this.Pop3,
-								r = this.Result
+								Result = this.Result
 							}
 						);
 					} finally {
@@ -549,7 +549,7 @@ namespace Hydrurga
 		/// <summary>
 		/// 受信結果。
 		/// </summary>
-		public Result r;
+		public Result Result;
 	}
 	
 	/// <summary>
