@@ -20,7 +20,7 @@ namespace Hydrurga {
             Application.SetCompatibleTextRenderingDefault(false);
             // The same mapper set is passed to every read and to every write, so all four files
             // use one mapping.
-            Xml.IMapper[] ReadMappers = new Xml.IMapper[]{
+            Xml.IMapper[] Mappers = new Xml.IMapper[]{
                 new KeyValuePairMapper<string, Buddy>(),
                 new KeyValuePairMapper<string, string>(),
                 new KeyValuePairMapper<int, ReceivedMailMessage>()
@@ -33,7 +33,7 @@ namespace Hydrurga {
             // accounts.
             Profile _Profile = null;
             if (File.Exists(Path_Profile)) {
-                _Profile = Xml.ReadFile<Profile>(Path_Profile, ReadMappers);
+                _Profile = Xml.ReadFile<Profile>(Path_Profile, Mappers);
             } else {
                 _Profile = new Profile() {
                     EmailAccounts = new List<EmailAccount>()
@@ -41,7 +41,7 @@ namespace Hydrurga {
             }
             Config _Config = null;
             if (File.Exists(Path_Config)) {
-                _Config = Xml.ReadFile<Config>(Path_Config, ReadMappers);
+                _Config = Xml.ReadFile<Config>(Path_Config, Mappers);
             } else {
                 // Server names are matched without regard to case. Only this default is built with
                 // that comparer; a Config read from file keeps whatever its mapper creates.
@@ -54,13 +54,13 @@ namespace Hydrurga {
             }
             List<Buddy> Buddies = null;
             if (File.Exists(Path_Buddies)) {
-                Buddies = Xml.ReadFile<List<Buddy>>(Path_Buddies, ReadMappers);
+                Buddies = Xml.ReadFile<List<Buddy>>(Path_Buddies, Mappers);
             } else {
                 Buddies = new List<Buddy>();
             }
             Dictionary<int, ReceivedMailMessage> MailMessageCache = null;
             if (File.Exists(Path_ReceivedMails)) {
-                MailMessageCache = Xml.ReadFile<Dictionary<int, ReceivedMailMessage>>(Path_ReceivedMails, ReadMappers);
+                MailMessageCache = Xml.ReadFile<Dictionary<int, ReceivedMailMessage>>(Path_ReceivedMails, Mappers);
             } else {
                 MailMessageCache = new Dictionary<int, ReceivedMailMessage>();
             }
@@ -111,10 +111,10 @@ namespace Hydrurga {
                     Directory.CreateDirectory(Path.GetDirectoryName(Path_ReceivedMails));
                 }
                 // This runs in finally, so the data is saved even when the main window throws.
-                Xml.WriteFile<Profile>(Path_Profile, TextEncoding.WritingDefault, Model.Profile, ReadMappers);
-                Xml.WriteFile<Config>(Path_Config, TextEncoding.WritingDefault, Model.Config, ReadMappers);
-                Xml.WriteFile<List<Buddy>>(Path_Buddies, TextEncoding.WritingDefault, Model.Data.Buddies, ReadMappers);
-                Xml.WriteFile<Dictionary<int, ReceivedMailMessage>>(Path_ReceivedMails, TextEncoding.WritingDefault, Model.Data.MailMessageCache, ReadMappers);
+                Xml.WriteFile<Profile>(Path_Profile, TextEncoding.WritingDefault, Model.Profile, Mappers);
+                Xml.WriteFile<Config>(Path_Config, TextEncoding.WritingDefault, Model.Config, Mappers);
+                Xml.WriteFile<List<Buddy>>(Path_Buddies, TextEncoding.WritingDefault, Model.Data.Buddies, Mappers);
+                Xml.WriteFile<Dictionary<int, ReceivedMailMessage>>(Path_ReceivedMails, TextEncoding.WritingDefault, Model.Data.MailMessageCache, Mappers);
             }
         }
         private static bool AddAccountHandler(object sender, string EmailAddress, string Password) {
