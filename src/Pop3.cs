@@ -100,8 +100,7 @@ namespace Hydrurga
 				Stream s = c.GetStream();
 
 				// 初回の応答
-				string text = null;
-				text = NetTextUtility.ReadAsciiText(s);
+				string text = NetTextUtility.ReadAsciiText(s);
 
 				// パスワードを平文で送らないよう、TLS に切り替える
 				s.WriteAsciiLine("STLS");
@@ -167,8 +166,7 @@ namespace Hydrurga
 				Stream s = c.GetStream();
 
 				// 初回の応答
-				string text = null;
-				text = NetTextUtility.ReadAsciiText(s);
+				string text = NetTextUtility.ReadAsciiText(s);
 
 				// パスワードを平文で送らないよう、TLS に切り替える
 				s.WriteAsciiLine("STLS");

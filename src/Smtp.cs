@@ -62,58 +62,57 @@ namespace Hydrurga
             {
                 TcpClient.ReceiveTimeout = 10000;
                 TcpClient.SendTimeout = 10000;
-                Stream NetworkStream = TcpClient.GetStream();
-                string ResponseText = null;
-                ResponseText = NetTextUtility.ReadAsciiText(NetworkStream);
-                NetTextUtility.WriteAsciiLine(NetworkStream, string.Format("EHLO {0}", Self.Address));
-                ResponseText = NetTextUtility.ReadAsciiText(NetworkStream);
+                Stream Stream = TcpClient.GetStream();
+                string ResponseText = NetTextUtility.ReadAsciiText(Stream);
+                NetTextUtility.WriteAsciiLine(Stream, string.Format("EHLO {0}", Self.Address));
+                ResponseText = NetTextUtility.ReadAsciiText(Stream);
                 // The password goes out only after STARTTLS, and EHLO is sent again over TLS.
-                NetTextUtility.WriteAsciiLine(NetworkStream, "STARTTLS");
-                ResponseText = NetTextUtility.ReadAsciiText(NetworkStream);
+                NetTextUtility.WriteAsciiLine(Stream, "STARTTLS");
+                ResponseText = NetTextUtility.ReadAsciiText(Stream);
                 if (GetResponseNumber(ResponseText) != 220)
                 {
                     throw new InvalidOperationException();
                 }
-                NetworkStream = NetTextUtility.StartTls(NetworkStream, ServerAddress.HostName);
-                NetTextUtility.WriteAsciiLine(NetworkStream, string.Format("EHLO {0}", Self.Address));
-                ResponseText = NetTextUtility.ReadAsciiText(NetworkStream);
-                NetTextUtility.WriteAsciiLine(NetworkStream, "AUTH LOGIN");
-                ResponseText = NetTextUtility.ReadAsciiText(NetworkStream);
-                NetTextUtility.WriteAsciiLine(NetworkStream, NetTextUtility.StringToBase64AsciiString(EmailAddressParser.GetUserName(Self.Address)));
-                ResponseText = NetTextUtility.ReadAsciiText(NetworkStream);
-                NetTextUtility.WriteAsciiLine(NetworkStream, NetTextUtility.StringToBase64AsciiString(Self.Password));
-                ResponseText = NetTextUtility.ReadAsciiText(NetworkStream);
+                Stream = NetTextUtility.StartTls(Stream, ServerAddress.HostName);
+                NetTextUtility.WriteAsciiLine(Stream, string.Format("EHLO {0}", Self.Address));
+                ResponseText = NetTextUtility.ReadAsciiText(Stream);
+                NetTextUtility.WriteAsciiLine(Stream, "AUTH LOGIN");
+                ResponseText = NetTextUtility.ReadAsciiText(Stream);
+                NetTextUtility.WriteAsciiLine(Stream, NetTextUtility.StringToBase64AsciiString(EmailAddressParser.GetUserName(Self.Address)));
+                ResponseText = NetTextUtility.ReadAsciiText(Stream);
+                NetTextUtility.WriteAsciiLine(Stream, NetTextUtility.StringToBase64AsciiString(Self.Password));
+                ResponseText = NetTextUtility.ReadAsciiText(Stream);
                 if (GetResponseNumber(ResponseText) != 235)
                 {
                     throw new InvalidOperationException();
                 }
-                NetTextUtility.WriteAsciiLine(NetworkStream, string.Format("MAIL FROM:<{0}>", this.Self.Address));
-                ResponseText = NetTextUtility.ReadAsciiText(NetworkStream);
+                NetTextUtility.WriteAsciiLine(Stream, string.Format("MAIL FROM:<{0}>", this.Self.Address));
+                ResponseText = NetTextUtility.ReadAsciiText(Stream);
                 if (GetResponseNumber(ResponseText) != 250)
                 {
                     throw new InvalidOperationException();
                 }
-                NetTextUtility.WriteAsciiLine(NetworkStream, string.Format("RCPT TO:<{0}>", Buddy.EmailAddress));
-                ResponseText = NetTextUtility.ReadAsciiText(NetworkStream);
+                NetTextUtility.WriteAsciiLine(Stream, string.Format("RCPT TO:<{0}>", Buddy.EmailAddress));
+                ResponseText = NetTextUtility.ReadAsciiText(Stream);
                 if (GetResponseNumber(ResponseText) != 250)
                 {
                     throw new InvalidOperationException();
                 }
-                NetTextUtility.WriteAsciiLine(NetworkStream, "DATA");
-                ResponseText = NetTextUtility.ReadAsciiText(NetworkStream);
+                NetTextUtility.WriteAsciiLine(Stream, "DATA");
+                ResponseText = NetTextUtility.ReadAsciiText(Stream);
                 if (GetResponseNumber(ResponseText) != 354)
                 {
                     throw new InvalidOperationException();
                 }
-                NetTextUtility.WriteAsciiLine(NetworkStream, Message);
-                NetTextUtility.WriteAsciiLine(NetworkStream, ".");
-                ResponseText = NetTextUtility.ReadAsciiText(NetworkStream);
+                NetTextUtility.WriteAsciiLine(Stream, Message);
+                NetTextUtility.WriteAsciiLine(Stream, ".");
+                ResponseText = NetTextUtility.ReadAsciiText(Stream);
                 if (GetResponseNumber(ResponseText) != 250)
                 {
                     throw new InvalidOperationException();
                 }
-                NetTextUtility.WriteAsciiLine(NetworkStream, "QUIT");
-                ResponseText = NetTextUtility.ReadAsciiText(NetworkStream);
+                NetTextUtility.WriteAsciiLine(Stream, "QUIT");
+                ResponseText = NetTextUtility.ReadAsciiText(Stream);
             }
         }
 
