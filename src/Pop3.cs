@@ -369,19 +369,15 @@ namespace Hydrurga
 				}
 				
 				// パートそれぞれを調査する
-				{
-					string text = null;
-					foreach (string[] s in Parts) {
-						MimeContent pe = Mime.ParseMime(s);
-						{
-							string sk2 = GetPlainText(pe);
-							if (sk2 != null) {
-								text = sk2;
-							}
-						}
+				string text = null;
+				foreach (string[] s in Parts) {
+					MimeContent part = Mime.ParseMime(s);
+					string partText = GetPlainText(part);
+					if (partText != null) {
+						text = partText;
 					}
-					return text;
 				}
+				return text;
 			}
 			
 			// テキスト
@@ -427,12 +423,12 @@ namespace Hydrurga
 			List<ReceivedMailMessage> a = new List<ReceivedMailMessage>();
 			
 			// ロウ文字列を得る
-			string[] x = ReceiveRaw(Ids);
+			string[] rawTexts = ReceiveRaw(Ids);
 			
 			int i = 0;
 			
 			// 解析する
-			foreach (string s in x) {
+			foreach (string s in rawTexts) {
 				a.Add(ParseMail(Ids[i], s));
 				i++;
 			}
