@@ -79,11 +79,10 @@ namespace Hydrurga {
                 }
             }
             string Value = string.Join("\r\n", ContentLines.ToArray());
-            MimeContent Result = new MimeContent() {
+            return new MimeContent() {
                 Metas = Metas,
                 Value = Value
             };
-            return Result;
         }
         /// <summary>
         /// Throws ArgumentException when the joined text is not a Content-* header with a value.
@@ -117,12 +116,11 @@ namespace Hydrurga {
                     Parameters.Add(ParamName, ParamValue);
                 }
             }
-            MimeAttribute Attribute = new MimeAttribute() {
+            return new MimeAttribute() {
                 Name = Name,
                 Value = Value,
                 Parameters = Parameters
             };
-            return Attribute;
         }
     }
 }
