@@ -28,7 +28,7 @@ namespace Hydrurga
 		private System.ComponentModel.IContainer components;
 		
 		/// <summary>
-		/// ビルディ一覧。
+		/// バディ一覧。
 		/// </summary>
 		private ListView BuddyListView;
 		
@@ -79,7 +79,7 @@ namespace Hydrurga
 			// 自分のメールアドレスをラベルに表示する
 			LabelSelf.Text = Model.Profile.EmailAccounts[0].Address;
 
-			// フレンドリストの Listview を空にし、書き直す
+			// フレンドリストの ListView を空にし、書き直す
 			BuddyListView.Items.Clear();
 			List<ListViewItem> lItems = new List<ListViewItem>();
 			foreach (Buddy b in Model.Buddies) {
@@ -87,7 +87,7 @@ namespace Hydrurga
 				lItems.Add(i);
 			}
 			
-			// リストを Listivew へ注ぎ込む。
+			// リストを ListView へ注ぎ込む。
 			BuddyListView.Items.AddRange(lItems.ToArray());
 			
 			// Pop3 を初期化する。
@@ -104,7 +104,7 @@ namespace Hydrurga
 		}
 
 		/// <summary>
-		/// ビルディ一覧でダブルクリックされた際の処理。
+		/// バディ一覧でダブルクリックされた際の処理。
 		/// </summary>
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
@@ -115,7 +115,7 @@ namespace Hydrurga
 				return;
 			}
 			
-			// 選択されたインデックスからビルディを得る
+			// 選択されたインデックスからバディを得る
 			Buddy b = Model.Buddies.ElementAt(BuddyListView.SelectedIndices[0]);
 			
 			// メール送受信ウインドウが開かれているかどうか
@@ -140,7 +140,7 @@ namespace Hydrurga
 			// タイマー速度復元の紐付け
 			f.Smtp.Sent += this.TimerSpeedTop;
 			
-			// ウインドウにビルディのアドレスをタイトルとして表示する
+			// ウインドウにバディのアドレスをタイトルとして表示する
 			f.Text = b.EmailAddress;
 			
 			// 画面が閉じられた際に、開かれたウインドウリストから削除する紐付け
@@ -206,7 +206,7 @@ namespace Hydrurga
 				return false;
 			}
 
-			// 新規ビルディを作って追加する
+			// 新規バディを作って追加する
 			Buddy b = new Buddy() {
 				EmailAddress = EmailAddress
 			};
@@ -342,7 +342,7 @@ namespace Hydrurga
 											// タイマー速度復元の紐付け
 											f.Smtp.Sent += this.TimerSpeedTop;
 											
-											// ウインドウにビルディのアドレスをタイトルとして表示する
+											// ウインドウにバディのアドレスをタイトルとして表示する
 											f.Text = b.EmailAddress;
 											
 											// 画面が閉じられた際に、開かれたウインドウリストから削除する紐付け

@@ -132,7 +132,7 @@ namespace Hydrurga
 		}
 		
 		/// <summary>
-		/// フレンドのハッシュテーブル（メールアドレス=>ビルディ）。
+		/// フレンドのハッシュテーブル（メールアドレス=>バディ）。
 		/// </summary>
 		public IDictionary<string, Buddy> BuddyDict {
 			get {
@@ -141,7 +141,7 @@ namespace Hydrurga
 		}
 		
 		/// <summary>
-		/// ビルディを挿入する。
+		/// バディを挿入する。
 		/// </summary>
 		/// <param name="b"></param>
 		public void AddBuddy(Buddy b)
@@ -230,7 +230,7 @@ namespace Hydrurga
 	public class TempData
 	{
 		/// <summary>
-		/// フレンドのハッシュテーブル（メールアドレス=>ビルディ）。
+		/// フレンドのハッシュテーブル（メールアドレス=>バディ）。
 		/// </summary>
 		public Dictionary<string, Buddy> BuddyDict;
 	}

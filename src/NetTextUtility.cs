@@ -10,7 +10,7 @@ using System.Threading;
 namespace Hydrurga
 {
 	/// <summary>
-	/// ホスト名とポートねんば。
+	/// ホスト名とポート番号。
 	/// </summary>
 	public class HostNameAndPort
 	{
