@@ -4,7 +4,6 @@ using System.IO;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 
 namespace Hydrurga
 {
@@ -136,10 +135,6 @@ namespace Hydrurga
 					lists.Add(l);
 				}
 				text = String.Join("\r\n", lists.ToArray());
-				Thread.Sleep(20);
-				while (s.DataAvailable()) {
-					s.ReadByte();
-				}
 				
 				a = GetMailMessageIdAndLengths(text);
 
@@ -205,10 +200,6 @@ namespace Hydrurga
 						lists.Add(l.StartsWith(".") ? l.Substring(1) : l);
 					}
 					a.Add(String.Join("\r\n", lists.ToArray()));
-					Thread.Sleep(20);
-					while (s.DataAvailable()) {
-						s.ReadByte();
-					}
 				}
 
 				s.WriteAsciiLine("QUIT");
